@@ -1,0 +1,10 @@
+namespace CleanupAssistantClasses.Cleaner
+{
+    public class CleanerFile
+    {
+        public string Name = "";
+        public long Size;
+        public string NiceSize = "";
+        public bool Deleted = false;
+    }
+}

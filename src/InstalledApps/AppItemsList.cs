@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace CleanupAssistantClasses.InstalledApps
+{
+    public class AppItemsList : List<AppItem>
+    {
+        public void FillFromTopRegKey(RegistryKey UKey, bool ClearList)
+        {
+            if (ClearList)
+            {
+                Clear();
+            }
+            foreach (string SubKeyName in UKey.GetSubKeyNames())
+            {
+                using (RegistryKey AppItem = UKey.OpenSubKey(SubKeyName))
+                {
+                    AppItem I = new AppItem(AppItem);
+                    if (!this.Contains(I))
+                    {
+                        Add(I);
+                    }
+                }
+            }
+        }
+    }
+}
