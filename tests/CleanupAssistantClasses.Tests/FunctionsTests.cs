@@ -17,5 +17,15 @@ namespace CleanupAssistantClasses.Tests
                 Assert.True(password.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && password.IndexOfAny(new[] { '\\', ':', '*', '?', '"', '<', '>', '|' }) < 0, password);
             }
         }
+
+        [Fact]
+        public void FileSizesAreWrittenAsWindowsShowsThem()
+        {
+            Assert.Equal("1023 bytes", Functions.DoubleToFileSizeStringWin(1023));
+            Assert.Equal("1.50 KB", Functions.DoubleToFileSizeStringWin(1536));
+            Assert.Equal("999 KB", Functions.DoubleToFileSizeStringWin(1023999));
+            Assert.Equal("117 MB", Functions.DoubleToFileSizeStringWin(123456789));
+            Assert.Equal("4.54 TB", Functions.DoubleToFileSizeStringWin(5e12));
+        }
     }
 }

@@ -1,0 +1,23 @@
+using System.IO;
+using CleanupAssistantClasses.Shredder;
+using Xunit;
+
+namespace CleanupAssistantClasses.Tests
+{
+    public class ShredderTests
+    {
+        [Fact]
+        public void ShreddedFileIsGoneAndAMissingFileIsReported()
+        {
+            using (TestFolder dir = new TestFolder())
+            {
+                string file = dir.File("secret.txt", "secret secret secret");
+                SecureShredder shredder = new SecureShredder();
+
+                Assert.Equal(1, shredder.ShredFile(file, 1));
+                Assert.Empty(Directory.GetFileSystemEntries(dir.Path));
+                Assert.Equal(2, shredder.ShredFile(file, 1));
+            }
+        }
+    }
+}
