@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using CleanupAssistantClasses.DriveWiper;
+using Xunit;
+
+namespace CleanupAssistantClasses.Tests
+{
+    public class DriveWiperTests
+    {
+        public static void Shell(string command)
+        {
+            Process process = Process.Start(new ProcessStartInfo("bash", "-c '" + command + "'") { UseShellExecute = false });
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, command);
+        }
+
+        [Fact]
+        public void WipeLeavesAnEmptyDriveAndOverwritesTheFreeSpace()
+        {
+            using (TestFolder dir = new TestFolder())
+            {
+                string drive = dir.Path + "/W:";
+                string image = dir.Path + "/disk.img";
+                // Without a journal the blocks of deleted files can be reused at once, not only
+                // after the journal's next commit.
+                Shell("truncate -s 4M " + image + " && mkfs.ext4 -q -F -O ^has_journal " + image
+                    + " && mkdir " + drive + " && mount -o loop " + image + " " + drive);
+                string before = Environment.CurrentDirectory;
+                try
+                {
+                    dir.File("W:/docs/deeper/marker.txt", "MARKER-TEXT-4711");
+                    dir.File("W:/docs/other.bin", new string('x', 300000));
+                    dir.File("W:/top.txt", "top");
+                    Shell("sync");
+                    Environment.CurrentDirectory = dir.Path;
+
+                    DriveWiperObject wiper = new DriveWiperObject();
+                    wiper.WipeDrive("W:", true);
+
+                    Assert.Empty(Directory.GetFileSystemEntries(drive));
+                    Assert.False(wiper.IsBusy);
+                    Assert.Equal(0, wiper.Progress);
+                    Assert.Equal("", wiper.Message);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = before;
+                    Shell("umount " + drive);
+                }
+                string content = Encoding.ASCII.GetString(File.ReadAllBytes(image));
+                Assert.DoesNotContain("MARKER-TEXT-4711", content);
+            }
+        }
+    }
+}
