@@ -139,8 +139,8 @@ namespace CleanupAssistantClasses.Cleaner
         }
 
         /// <summary>
-        /// A file is added once for every extension entry it matches, so overlapping entries such
-        /// as "*" and ".tmp" add the same file twice.
+        /// A file is added once, at the first extension entry it matches, so overlapping entries
+        /// such as "*" and ".tmp" do not add it twice.
         /// </summary>
         protected void GetFiles(String INDir)
         {
@@ -166,6 +166,7 @@ namespace CleanupAssistantClasses.Cleaner
                             fx.Size = fi.Length;
                             fx.NiceSize = Functions.DoubleToFileSizeString(fi.Length);
                             FoundFiles.Add(fx);
+                            break;
                         }
                     }
                 }
@@ -293,11 +294,13 @@ namespace CleanupAssistantClasses.Cleaner
 
                 try
                 {
-                    // A missing key returns null without an exception, so RegDetected becomes true
-                    // whether the key exists or not.
+                    // A missing key returns null without an exception, so only a key that exists
+                    // sets RegDetected.
                     MasterKey = MasterKey.OpenSubKey(v.SubKey);
-
-                    RegDetected = true;
+                    if (MasterKey != null)
+                    {
+                        RegDetected = true;
+                    }
                 }
                 catch (Exception)
                 {
