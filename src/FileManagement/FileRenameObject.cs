@@ -94,9 +94,7 @@ namespace CleanupAssistantClasses.FileManagement
                                 String sFullFilename = fNew.Name;
                                 String sDir = fNew.DirectoryName;
                                 String sExtension = fNew.Extension.Replace(".", "").Trim().ToLower();
-                                // Replace removes every occurrence of the extension text, not only
-                                // the suffix, so "a.txt.txt" becomes "a".
-                                String sFilename = fNew.Name.Replace(fNew.Extension, "").Trim();
+                                String sFilename = Path.GetFileNameWithoutExtension(fNew.Name).Trim();
                                 String sSource = "";
                                 switch (rep.SearchType)
                                 {
@@ -117,12 +115,11 @@ namespace CleanupAssistantClasses.FileManagement
                                 switch (rep.SearchType)
                                 {
                                     case 1: //Filename
-                                        // A file with no extension gets a trailing dot here, which
-                                        // changes its name even when nothing was replaced.
-                                        sSource = sDir + "\\" + sSource + "." + sExtension;
+                                        // A file with no extension gets no trailing dot.
+                                        sSource = sDir + "\\" + sSource + (sExtension.Length > 0 ? "." + sExtension : "");
                                         break;
                                     case 2: //Extension
-                                        sSource = sDir + "\\" + sFilename + "." + sSource;
+                                        sSource = sDir + "\\" + sFilename + (sSource.Length > 0 ? "." + sSource : "");
                                         break;
                                     case 3: //Filename + Extension
                                         sSource = sDir + "\\" + sSource;
@@ -130,7 +127,7 @@ namespace CleanupAssistantClasses.FileManagement
                                 }
                                 // FilesRenamed counts each move, so one file changed by two
                                 // replacers counts twice.
-                                if (newfilename != sSource)
+                                if (sDir + "\\" + sFullFilename != sSource)
                                 {
                                     File.Move(newfilename, sSource);
                                     newfilename = sSource;

@@ -11,8 +11,8 @@ namespace CleanupAssistantClasses.FolderClasses
         }
 
         /// <summary>
-        /// Replaces the list contents with the immediate subfolders of ParentFolder, ordered by
-        /// FolderObject.CompareTo.
+        /// Replaces the list contents with the immediate subfolders of ParentFolder, with their
+        /// sizes, ordered by FolderObject.CompareTo.
         /// </summary>
         public void GetFolders(string ParentFolder)
         {
@@ -23,9 +23,9 @@ namespace CleanupAssistantClasses.FolderClasses
                 FolderObject fObj;
                 foreach (String folder in folders)
                 {
-                    // This constructor sets only FullPath, so Size stays 0 here and the sort below
-                    // does not order by real size unless SetFolder has been called.
-                    fObj = new FolderObject(folder);
+                    // SetFolder fills the size, so the sort below orders by real size.
+                    fObj = new FolderObject();
+                    fObj.SetFolder(folder);
                     Add(fObj);
                 }
             }

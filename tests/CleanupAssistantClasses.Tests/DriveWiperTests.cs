@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using CleanupAssistantClasses.DriveWiper;
@@ -9,13 +8,6 @@ namespace CleanupAssistantClasses.Tests
 {
     public class DriveWiperTests
     {
-        public static void Shell(string command)
-        {
-            Process process = Process.Start(new ProcessStartInfo("bash", "-c '" + command + "'") { UseShellExecute = false });
-            process.WaitForExit();
-            Assert.True(process.ExitCode == 0, command);
-        }
-
         [Fact]
         public void WipeLeavesAnEmptyDriveAndOverwritesTheFreeSpace()
         {
@@ -25,7 +17,7 @@ namespace CleanupAssistantClasses.Tests
                 string image = dir.Path + "/disk.img";
                 // Without a journal the blocks of deleted files can be reused at once, not only
                 // after the journal's next commit.
-                Shell("truncate -s 4M " + image + " && mkfs.ext4 -q -F -O ^has_journal " + image
+                TestFolder.Shell("truncate -s 4M " + image + " && mkfs.ext4 -q -F -O ^has_journal " + image
                     + " && mkdir " + drive + " && mount -o loop " + image + " " + drive);
                 string before = Environment.CurrentDirectory;
                 try
@@ -33,7 +25,7 @@ namespace CleanupAssistantClasses.Tests
                     dir.File("W:/docs/deeper/marker.txt", "MARKER-TEXT-4711");
                     dir.File("W:/docs/other.bin", new string('x', 300000));
                     dir.File("W:/top.txt", "top");
-                    Shell("sync");
+                    TestFolder.Shell("sync");
                     Environment.CurrentDirectory = dir.Path;
 
                     DriveWiperObject wiper = new DriveWiperObject();
@@ -47,7 +39,7 @@ namespace CleanupAssistantClasses.Tests
                 finally
                 {
                     Environment.CurrentDirectory = before;
-                    Shell("umount " + drive);
+                    TestFolder.Shell("umount " + drive);
                 }
                 string content = Encoding.ASCII.GetString(File.ReadAllBytes(image));
                 Assert.DoesNotContain("MARKER-TEXT-4711", content);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -25,6 +26,21 @@ namespace CleanupAssistantClasses.Tests
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(full));
             System.IO.File.WriteAllText(full, content);
             return full;
+        }
+
+        /// <summary>
+        /// Runs a bash command, which must succeed, and returns what it printed.
+        /// </summary>
+        public static string Shell(string command)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("bash", "-c '" + command + "'");
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            Process process = Process.Start(start);
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, command + "\n" + output);
+            return output;
         }
 
         public void Dispose()

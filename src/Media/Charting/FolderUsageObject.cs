@@ -60,11 +60,11 @@ namespace CleanupAssistantClasses.Media.Charting
                     FreeSpace = this.GetFreeDriveSpace(this.SelectedFolder);
                     if (FreeSpace > 0)
                     {
+                        valuecaptions.Add("Free space" + System.Environment.NewLine + Functions.DoubleToFileSizeStringWin(FreeSpace));
                         FreeSpace = FreeSpace / 1048576;
                         numbers[0].Add(FreeSpace);
                         explode.Add("1"); //explode this slice
                         legend.Add("Free space");
-                        valuecaptions.Add("Free space" + System.Environment.NewLine + Functions.DoubleToFileSizeStringWin(FreeSpace));
                     }                    
                 }
 
@@ -94,7 +94,6 @@ namespace CleanupAssistantClasses.Media.Charting
                 Folders.GetFolders(this.SelectedFolder);
                 foreach (FolderObject Folder in Folders)
                 {
-                    Folder.SetFolder(Folder.FullPath);
                     DirSize = Folder.Size / 1048576;
                     numbers[0].Add(DirSize);
                     explode.Add("");
@@ -112,11 +111,11 @@ namespace CleanupAssistantClasses.Media.Charting
                 FilesSize = this.CountFilesInFolder(this.SelectedFolder);
                 if (FilesSize > 0)
                 {
+                    valuecaptions.Add("Files in folder" + System.Environment.NewLine + Functions.DoubleToFileSizeStringWin(FilesSize));
                     FilesSize = FilesSize / 1048576;
                     numbers[0].Add(FilesSize);
                     explode.Add("");
                     legend.Add("Files in folder");
-                    valuecaptions.Add("Files in folder" + System.Environment.NewLine + Functions.DoubleToFileSizeStringWin(FilesSize));
                 }
             }
             IsBusy = false;

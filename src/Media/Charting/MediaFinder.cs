@@ -32,7 +32,7 @@ namespace CleanupAssistantClasses.Media.Charting
         private List<string> ImgList = new List<string>() { "bmp", "gif", "jpg", "png", "psd", "tif",
             "ai", "eps", "ps", "svg", "3fr", "ari", "arw", "srf", "sr2", "bay", "crw","cr2", "cap", "iiq", 
             "eip", "dcs", "dcr", "drf", "k25", "kdc", "dng", "erf", "fff", "mef", "mos", "mrw", "nef", "nrw", 
-            "orf", "ptx", "pef", "pxn", "R3D", "raf", "raw", "rw2", "raw", "rwl", "dng","rwz", "x3f"};
+            "orf", "ptx", "pef", "pxn", "r3d", "raf", "raw", "rw2", "raw", "rwl", "dng","rwz", "x3f"};
         private List<string> ArchiveList = new List<string>() {"7z", "gz", "rar", "sit", "zip", "zipx", 
             "iso", "dmg"};
 
@@ -88,7 +88,10 @@ namespace CleanupAssistantClasses.Media.Charting
                 }
                 try
                 {
-                    string[] FoundFiles = System.IO.Directory.GetFiles(RootFolder, "*.*", SearchOption.AllDirectories);
+                    // A drive root is searched for its own files only, as its subfolders are searched
+                    // on their own.
+                    SearchOption Depth = DriveList.Any(Drive => Drive.RootDirectory.FullName == RootFolder) ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories;
+                    string[] FoundFiles = System.IO.Directory.GetFiles(RootFolder, "*.*", Depth);
                     foreach (string File in FoundFiles)
                     {
                         if (this.Cancelled)
