@@ -28,9 +28,9 @@ namespace CleanupAssistantClasses.InstalledApps
 
         public void FillFromRegKey(RegistryKey AppKey)
         {
-            if (AppKey.GetValue("Displayname") != null)
+            if (AppKey.GetValue("DisplayName") != null)
             {
-                this.Name = AppKey.GetValue("Displayname").ToString().Trim();
+                this.Name = AppKey.GetValue("DisplayName").ToString().Trim();
             }
             if (AppKey.GetValue("Comments") != null)
             {
