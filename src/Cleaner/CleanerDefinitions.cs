@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Security;
 
 namespace CleanupAssistantClasses.Cleaner
 {
@@ -32,7 +33,14 @@ namespace CleanupAssistantClasses.Cleaner
                 XmlDocument ConfigFile = new XmlDocument();
                 XmlTextReader Reader = new XmlTextReader(DataPath);
                 Reader.DtdProcessing = DtdProcessing.Ignore;
-                ConfigFile.Load(Reader);
+                try
+                {
+                    ConfigFile.Load(Reader);
+                }
+                finally
+                {
+                    Reader.Close();
+                }
                 XmlNode RootNode = ConfigFile.DocumentElement;
                 XmlNode VersionNode = RootNode.SelectSingleNode("descendant::version");
                 Version = VersionNode.InnerText.Trim();
@@ -81,7 +89,6 @@ namespace CleanupAssistantClasses.Cleaner
                     }
                     Items.Add(ItemDef);
                 }                                
-                Reader.Close();
             }            
         }
 
@@ -130,38 +137,38 @@ namespace CleanupAssistantClasses.Cleaner
 
             TextWriter SaveFile;
             SaveFile = new StreamWriter(DataPath, false);
-            SaveFile.WriteLine("<?xml version=\"1.0\" encoding=\"iso-8859-1\" ?>");
+            SaveFile.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
             SaveFile.WriteLine("<trash>");
-            SaveFile.WriteLine("<version>" + Version + "</version>");
+            SaveFile.WriteLine("<version>" + SecurityElement.Escape(Version) + "</version>");
             SaveFile.WriteLine("<groups>");
             foreach(GroupDefinition GroupDef in this.Groups)
             {
-                SaveFile.WriteLine("<group id=\"" + GroupDef.GroupID + "\">" + GroupDef.GroupName + "</group>");                
+                SaveFile.WriteLine("<group id=\"" + SecurityElement.Escape(GroupDef.GroupID) + "\">" + SecurityElement.Escape(GroupDef.GroupName) + "</group>");                
             }
             SaveFile.WriteLine("</groups>");
             SaveFile.WriteLine("<items>");
             foreach (ItemDefinition ItemDef in this.Items)
             {
-                SaveFile.WriteLine("<item id=\"" + ItemDef.ID + "\" group=\"" + ItemDef.Group + "\">");
-                SaveFile.WriteLine("<name>" + ItemDef.Name + "</name>");
+                SaveFile.WriteLine("<item id=\"" + SecurityElement.Escape(ItemDef.ID) + "\" group=\"" + SecurityElement.Escape(ItemDef.Group) + "\">");
+                SaveFile.WriteLine("<name>" + SecurityElement.Escape(ItemDef.Name) + "</name>");
                 SaveFile.WriteLine("<checked>" + ItemDef.Checked.ToString() + "</checked>");
                 SaveFile.WriteLine("<extensions>");
                 foreach (string Extension in ItemDef.Extensions)
                 {
-                    SaveFile.WriteLine("<extension>" + Extension + "</extension>");
+                    SaveFile.WriteLine("<extension>" + SecurityElement.Escape(Extension) + "</extension>");
                 }
                 SaveFile.WriteLine("</extensions>");
                 SaveFile.WriteLine("<folders>");
                 foreach (string Folder in ItemDef.Folders)
                 {
-                    SaveFile.WriteLine("<folder>" + Folder + "</folder>");
+                    SaveFile.WriteLine("<folder>" + SecurityElement.Escape(Folder) + "</folder>");
                 }
                 SaveFile.WriteLine("</folders>");
                 SaveFile.WriteLine("<scansubfolders>" + ItemDef.Scansubfolders.ToString() + "</scansubfolders>");
                 SaveFile.WriteLine("<regkeys>");
                 foreach (RegKeyDefinition RegKeyDef in ItemDef.RegKeys)
                 {
-                    SaveFile.WriteLine("<regkey id=\"" + RegKeyDef.ID + "\" subkey=\"" + RegKeyDef.SubKey + "\">" + RegKeyDef.Content + "</regkey>");
+                    SaveFile.WriteLine("<regkey id=\"" + SecurityElement.Escape(RegKeyDef.ID) + "\" subkey=\"" + SecurityElement.Escape(RegKeyDef.SubKey) + "\">" + SecurityElement.Escape(RegKeyDef.Content) + "</regkey>");
                 }
                 SaveFile.WriteLine("</regkeys>");
                 SaveFile.WriteLine("</item>");

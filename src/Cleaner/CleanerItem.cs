@@ -258,6 +258,7 @@ namespace CleanupAssistantClasses.Cleaner
                             RegDetected = true;
                         }
                     }
+                    MasterKey.Close();
                 }
                 catch (Exception)
                 {
@@ -300,6 +301,7 @@ namespace CleanupAssistantClasses.Cleaner
                     if (MasterKey != null)
                     {
                         RegDetected = true;
+                        MasterKey.Close();
                     }
                 }
                 catch (Exception)
@@ -376,6 +378,7 @@ namespace CleanupAssistantClasses.Cleaner
                     sSubKey = INSubKey + "\\" + subname;
                     RecurseScanKey(INKey, sSubKey, INValue);
                 }
+                MasterKey.Close();
             }
             catch (Exception)
             {

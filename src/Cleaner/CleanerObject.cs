@@ -44,13 +44,15 @@ namespace CleanupAssistantClasses.Cleaner
         }
 
         /// <summary>
-        /// Pack = 1 puts i64Size directly after cbSize with no padding, so Marshal.SizeOf gives 4 +
-        /// 8 + 8 = 20. cbSize must hold that size before the call.
+        /// The native struct is packed to 1 in a 32-bit process and naturally aligned in a 64-bit
+        /// one. cbSize is pointer-sized so that, with Pack = 4, i64Size follows at offset 4 or 8
+        /// and Marshal.SizeOf gives 20 or 24 as the native size. cbSize must hold that size before
+        /// the call.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 4)]
         public struct SHQUERYRBINFO
         {
-            public int cbSize;
+            public IntPtr cbSize;
             public ulong i64Size;
             public ulong i64NumItems;
         };
@@ -374,7 +376,7 @@ namespace CleanupAssistantClasses.Cleaner
         public double CalculateRecycleBinSize()
         {
             SHQUERYRBINFO SHQueryRBInfo = new SHQUERYRBINFO();
-            SHQueryRBInfo.cbSize = Marshal.SizeOf(typeof(SHQUERYRBINFO));
+            SHQueryRBInfo.cbSize = (IntPtr)Marshal.SizeOf(typeof(SHQUERYRBINFO));
             try
             {
                 SHQueryRecycleBin(null, ref SHQueryRBInfo);
@@ -395,7 +397,7 @@ namespace CleanupAssistantClasses.Cleaner
         public double EmptyRecycleBinSize()
         {
             SHQUERYRBINFO SHQueryRBInfo = new SHQUERYRBINFO();
-            SHQueryRBInfo.cbSize = Marshal.SizeOf(typeof(SHQUERYRBINFO));
+            SHQueryRBInfo.cbSize = (IntPtr)Marshal.SizeOf(typeof(SHQUERYRBINFO));
             SHQueryRecycleBin(null, ref SHQueryRBInfo);
             double RecycleSize = Convert.ToDouble(SHQueryRBInfo.i64Size);
 

@@ -49,9 +49,10 @@ namespace CleanupAssistantClasses.Cleaner
             {
                 // OpenSubKey returns null for a missing key, and the resulting exception is
                 // swallowed along with any access error.
-                MasterKey = MasterKey.OpenSubKey(SubKey,true);
-                MasterKey.DeleteValue(Value);
-                MasterKey.Close();
+                using (RegistryKey ValueKey = MasterKey.OpenSubKey(SubKey, true))
+                {
+                    ValueKey.DeleteValue(Value);
+                }
             }
             catch (Exception)
             {

@@ -27,24 +27,36 @@ namespace CleanupAssistantClasses.Cleaner
                 XmlDocument ConfigFile = new XmlDocument();
                 XmlTextReader Reader = new XmlTextReader(DataPath);
                 Reader.DtdProcessing = DtdProcessing.Ignore;
-                ConfigFile.Load(Reader);
+                try
+                {
+                    ConfigFile.Load(Reader);
+                }
+                finally
+                {
+                    Reader.Close();
+                }
                 XmlNode RootNode = ConfigFile.DocumentElement;
                 XmlNode VersionNode = RootNode.SelectSingleNode("descendant::version");
                 LocalVersion = Convert.ToInt32(VersionNode.InnerText.Trim());
-                Reader.Close();
 
                 try
                 {
                     XmlDocument WebConfigFile = new XmlDocument();
                     XmlTextReader WebReader = new XmlTextReader("http://updates.example/definitions/trashver.xml");
                     WebReader.DtdProcessing = DtdProcessing.Ignore;
-                    WebConfigFile.Load(WebReader);
+                    try
+                    {
+                        WebConfigFile.Load(WebReader);
+                    }
+                    finally
+                    {
+                        WebReader.Close();
+                    }
                     XmlNode WebRootNode = WebConfigFile.DocumentElement;
                     XmlNode WebVersionNode = WebRootNode.SelectSingleNode("descendant::version");
                     InternetVersion = Convert.ToInt32(WebVersionNode.InnerText.Trim());
                     XmlNode WebDownloadNode = WebRootNode.SelectSingleNode("descendant::download1");
                     DownloadURL = WebDownloadNode.InnerText.Trim();
-                    WebReader.Close();
                 }
                 catch (Exception)
                 {

@@ -224,27 +224,27 @@ namespace CleanupAssistantClasses.Common
 
             try
             {
-                Image TrueImage = Image.FromFile(BitmapInName);
-
-                if (NewWidth > 0)
+                using (Image TrueImage = Image.FromFile(BitmapInName))
                 {
-                    TargetWidth = NewWidth;
-                    TargetHeight = Convert.ToInt32(Math.Round(((double)TrueImage.Height / (double)TrueImage.Width) * NewWidth, 0));
-                }
+                    if (NewWidth > 0)
+                    {
+                        TargetWidth = NewWidth;
+                        TargetHeight = Convert.ToInt32(Math.Round(((double)TrueImage.Height / (double)TrueImage.Width) * NewWidth, 0));
+                    }
 
-                if (NewHeight > 0)
-                {
-                    TargetHeight = NewHeight;
-                    TargetWidth = Convert.ToInt32(Math.Round(((double)TrueImage.Width / (double)TrueImage.Height) * NewHeight, 0));
-                }
+                    if (NewHeight > 0)
+                    {
+                        TargetHeight = NewHeight;
+                        TargetWidth = Convert.ToInt32(Math.Round(((double)TrueImage.Width / (double)TrueImage.Height) * NewHeight, 0));
+                    }
 
-                Bitmap target = new Bitmap(TargetWidth, TargetHeight);
-                Graphics graphic = Graphics.FromImage(target);
-                graphic.DrawImage(TrueImage, 0, 0, TargetWidth, TargetHeight);
-                target.Save(BitmapOutName);
-                target.Dispose();
-                graphic.Dispose();
-                TrueImage.Dispose();
+                    using (Bitmap target = new Bitmap(TargetWidth, TargetHeight))
+                    using (Graphics graphic = Graphics.FromImage(target))
+                    {
+                        graphic.DrawImage(TrueImage, 0, 0, TargetWidth, TargetHeight);
+                        target.Save(BitmapOutName);
+                    }
+                }
                 return true;
             }
             catch
@@ -368,7 +368,7 @@ namespace CleanupAssistantClasses.Common
                         Result = Result.Substring(0, Position + 4).Trim();
                     }
                 }
-                if (Result.Substring(1, 1) != ":")
+                if (Result.Length < 2 || Result.Substring(1, 1) != ":")
                 {
                     // relatief pad, geen : gevonden
                     if (Result.Contains("\\"))

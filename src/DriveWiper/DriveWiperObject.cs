@@ -119,8 +119,11 @@ namespace CleanupAssistantClasses.DriveWiper
                     }
                 }
 
-                // This message is shown even when the entry could not be removed.
-                this.Message = "Removed " + Functions.NiceFileName(filename);
+                // An entry that could not be removed is not reported as removed.
+                if (!File.Exists(filename) && !Directory.Exists(filename))
+                {
+                    this.Message = "Removed " + Functions.NiceFileName(filename);
+                }
 
                 Count += 1;
 
@@ -152,8 +155,15 @@ namespace CleanupAssistantClasses.DriveWiper
             // iterate elements
             foreach (string foldername in Folders)
             {
-                // call method
-                AddFolderRecursive(foldername, ref FolderItems);
+                // A folder that can't be listed, such as a protected system folder, is left out.
+                try
+                {
+                    // call method
+                    AddFolderRecursive(foldername, ref FolderItems);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                }
             }
             // The folder is added after its contents, so it is already empty when ShredFolder
             // reaches it and a non-recursive Directory.Delete can succeed.
@@ -183,7 +193,7 @@ namespace CleanupAssistantClasses.DriveWiper
             TotalSize = Convert.ToInt64(disk["Size"]);
             FreeSize = Convert.ToInt64(disk["FreeSpace"]);
             UsedSize = TotalSize - FreeSize;
-            PercUsed = UsedSize / TotalSize * 100;
+            PercUsed = (decimal)UsedSize / (decimal)TotalSize * 100;
             PercUsed = Math.Round(PercUsed, 1);
 
             // Collapses the doubled separator when DrivePath already ends with "\". For example,
@@ -194,17 +204,17 @@ namespace CleanupAssistantClasses.DriveWiper
             // create the source file
             try
             {
-                TextWriter sourcefile = new StreamWriter(sourcefilename);
-                for (int i = 0; i < 341335; i++)
+                using (TextWriter sourcefile = new StreamWriter(sourcefilename))
                 {
-                    // Write(int) writes the decimal digits of the number, so the file size is
-                    // 341335 times the digit count. For example, 200 gives 341335 × 3 = 1,024,005
-                    // bytes.
-                    sourcefile.Write((int)RandomByte);
+                    for (int i = 0; i < 341335; i++)
+                    {
+                        // Write(int) writes the decimal digits of the number, so the file size is
+                        // 341335 times the digit count. For example, 200 gives 341335 × 3 = 1,024,005
+                        // bytes.
+                        sourcefile.Write((int)RandomByte);
+                    }
+                    sourcefile.Flush();
                 }
-                sourcefile.Flush();
-                sourcefile.Close();
-                sourcefile.Dispose();
 
                 count = 0;
                 // Stops at 100% used, on the first copy that fails (typically because the disk is
@@ -246,7 +256,7 @@ namespace CleanupAssistantClasses.DriveWiper
             catch (Exception)
             {
             }
-
+            disk.Dispose();
         }
 
         // method members

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : ComponentModel.Component
     {
         private readonly string DeviceID;
         private readonly Dictionary<string, object> Properties = new Dictionary<string, object>();

@@ -12,13 +12,21 @@
 #include <stdlib.h>
 #include <string.h>
 
+/* Packed to 1 in a 32-bit process, as shellapi.h has it there, and naturally aligned (24 bytes)
+ * in a 64-bit one. */
+#if UINTPTR_MAX == 0xffffffffu
 #pragma pack(push, 1)
+#endif
 typedef struct {
     int32_t cbSize;
     uint64_t i64Size;
     uint64_t i64NumItems;
 } SHQUERYRBINFO;
+#if UINTPTR_MAX == 0xffffffffu
 #pragma pack(pop)
+#endif
+
+#define E_INVALIDARG ((int)0x80070057)
 
 static uint64_t trash_bytes;
 
@@ -51,6 +59,8 @@ int SHQueryRecycleBin(const void *rootPath, SHQUERYRBINFO *info)
     DIR *dir;
     struct dirent *entry;
 
+    if (info->cbSize != sizeof(SHQUERYRBINFO))
+        return E_INVALIDARG;
     trash_folder(files, "files");
     trash_bytes = 0;
     info->i64NumItems = 0;

@@ -99,10 +99,12 @@ namespace CleanupAssistantClasses.Tests
             Assert.Equal(1, cache.Scansubfolders);
             Assert.Equal("Software\\CATest\\MRU", cache.RegKeys.Single().SubKey);
 
+            cache.Name = "Caches & <Cachés> \"1\"";
+            cache.RegKeys[0].SubKey = "Software\\\"Café\" & co";
             read.SaveToDisk();
             CleanerDefinitions saved = new CleanerDefinitions(DataFile);
-            Assert.Equal(read.Items.Select(i => i.ID + i.Group + i.Name + i.Checked + string.Join("|", i.Extensions) + string.Join("|", i.Folders) + i.RegKeys.Count),
-                saved.Items.Select(i => i.ID + i.Group + i.Name + i.Checked + string.Join("|", i.Extensions) + string.Join("|", i.Folders) + i.RegKeys.Count));
+            Assert.Equal(read.Items.Select(i => i.ID + i.Group + i.Name + i.Checked + string.Join("|", i.Extensions) + string.Join("|", i.Folders) + string.Join("|", i.RegKeys.Select(r => r.SubKey))),
+                saved.Items.Select(i => i.ID + i.Group + i.Name + i.Checked + string.Join("|", i.Extensions) + string.Join("|", i.Folders) + string.Join("|", i.RegKeys.Select(r => r.SubKey))));
         }
 
         [Fact]

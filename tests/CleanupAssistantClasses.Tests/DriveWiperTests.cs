@@ -25,13 +25,15 @@ namespace CleanupAssistantClasses.Tests
                     dir.File("W:/docs/deeper/marker.txt", "MARKER-TEXT-4711");
                     dir.File("W:/docs/other.bin", new string('x', 300000));
                     dir.File("W:/top.txt", "top");
-                    TestFolder.Shell("sync");
+                    dir.File("W:/System Volume Information/index", "index");
+                    TestFolder.Shell("chmod 000 \"" + drive + "/System Volume Information\" && sync");
                     Environment.CurrentDirectory = dir.Path;
 
                     DriveWiperObject wiper = new DriveWiperObject();
-                    wiper.WipeDrive("W:", true);
+                    TestFolder.WithoutRootAccess(() => wiper.WipeDrive("W:", true));
 
-                    Assert.Empty(Directory.GetFileSystemEntries(drive));
+                    // A folder that can't be listed is kept, and the rest is wiped.
+                    Assert.Equal(new[] { drive + "/System Volume Information" }, Directory.GetFileSystemEntries(drive));
                     Assert.False(wiper.IsBusy);
                     Assert.Equal(0, wiper.Progress);
                     Assert.Equal("", wiper.Message);

@@ -52,6 +52,7 @@ namespace CleanupAssistantClasses.Tests
             Assert.Equal("117.7 MB", Functions.DoubleToFileSizeString(123456789));
             Assert.Equal("C:\\Program Files\\App\\app.exe", Functions.GetFullFileNameFromCommand("\"C:\\Program Files\\App\\app.exe\" /min --x"));
             Assert.Equal("C:\\Windows\\system32\\shell32.dll,Control_RunDLL", Functions.GetFullFileNameFromCommand("rundll32.exe C:\\Windows\\system32\\shell32.dll,Control_RunDLL"));
+            Assert.Equal("", Functions.GetFullFileNameFromCommand("rundll32.exe"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 // The tests share the environment, the current folder and the registry, so they run one by one.
@@ -41,6 +42,36 @@ namespace CleanupAssistantClasses.Tests
             process.WaitForExit();
             Assert.True(process.ExitCode == 0, command + "\n" + output);
             return output;
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int capget(int[] header, int[] data);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int capset(int[] header, int[] data);
+
+        /// <summary>
+        /// Runs job on this thread without the rights by which root reads, searches and writes
+        /// folders whatever their mode (CAP_DAC_OVERRIDE, CAP_DAC_READ_SEARCH), so that a folder
+        /// with mode 000 is denied to it as to any other user.
+        /// </summary>
+        public static void WithoutRootAccess(Action job)
+        {
+            int[] header = { 0x20080522, 0 };
+            int[] data = new int[6];
+            Assert.Equal(0, capget(header, data));
+            int effective = data[0];
+            data[0] &= ~6;
+            Assert.Equal(0, capset(header, data));
+            try
+            {
+                job();
+            }
+            finally
+            {
+                data[0] = effective;
+                capset(header, data);
+            }
         }
 
         public void Dispose()
