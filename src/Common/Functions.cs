@@ -303,6 +303,29 @@ namespace CleanupAssistantClasses.Common
             return buf.ToString();
         }
         
+        /// <summary>
+        /// As Directory.GetFiles, but with SearchOption.AllDirectories a subfolder that can't be
+        /// read is passed over instead of failing the whole listing.
+        /// </summary>
+        public static string[] GetFiles(string Folder, string SearchPattern, SearchOption Option)
+        {
+            List<string> Files = new List<string>(Directory.GetFiles(Folder, SearchPattern));
+            if (Option == SearchOption.AllDirectories)
+            {
+                foreach (string SubFolder in Directory.GetDirectories(Folder))
+                {
+                    try
+                    {
+                        Files.AddRange(GetFiles(SubFolder, SearchPattern, Option));
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                }
+            }
+            return Files.ToArray();
+        }
+
         public static string NiceFileName(string InFile)
         {
             if (InFile.Trim().Length > 100)

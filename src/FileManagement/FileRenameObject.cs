@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using CleanupAssistantClasses.Common;
 
 namespace CleanupAssistantClasses.FileManagement
 {
@@ -66,9 +67,8 @@ namespace CleanupAssistantClasses.FileManagement
                 //Loop through source files
                 if (IncludeSubFolders == true)
                 {
-                    // GetFiles is outside the try, so an unreadable folder throws out of this
-                    // method and leaves IsBusy true.
-                    files = Directory.GetFiles(folder, "*.*", SearchOption.AllDirectories);
+                    // A subfolder that can't be read is passed over.
+                    files = Functions.GetFiles(folder, "*.*", SearchOption.AllDirectories);
                 }
                 else
                 {

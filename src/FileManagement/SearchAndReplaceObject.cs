@@ -4,6 +4,7 @@ using System.Linq;
 
 using System.IO;
 using System.Text.RegularExpressions;
+using CleanupAssistantClasses.Common;
 
 namespace CleanupAssistantClasses.FileManagement
 {
@@ -63,7 +64,7 @@ namespace CleanupAssistantClasses.FileManagement
                 string[] TmpFiles = null;
                 if(this.IncludeSubFolders)
                 {
-                    TmpFiles = System.IO.Directory.GetFiles(Folder, "*.*", SearchOption.AllDirectories);
+                    TmpFiles = Functions.GetFiles(Folder, "*.*", SearchOption.AllDirectories);
                 }
                 else
                 {
@@ -118,10 +119,8 @@ namespace CleanupAssistantClasses.FileManagement
         {
             try
             {
-                System.IO.StreamReader sr = System.IO.File.OpenText(Bestand);
-                string tekst = sr.ReadToEnd();
-                sr.Close();
-                sr.Dispose();
+                System.Text.Encoding Codering;
+                string tekst = this.ReadText(Bestand, out Codering);
 
 
                 System.StringComparison Comparer = StringComparison.CurrentCultureIgnoreCase;
@@ -131,7 +130,7 @@ namespace CleanupAssistantClasses.FileManagement
                 }
                 int Teller = 0;
                 int index = 0;
-                while ((index = tekst.IndexOf(Job.SourceTxt, index, Comparer)) != -1)
+                while (Job.SourceTxt.Length > 0 && (index = tekst.IndexOf(Job.SourceTxt, index, Comparer)) != -1)
                 {
                     index += Job.SourceTxt.Length;
                     Teller++;
@@ -142,9 +141,9 @@ namespace CleanupAssistantClasses.FileManagement
                      "'." + System.Environment.NewLine;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // niets doen
+                result.Message += "Could not search for the term '" + Job.SourceTxt + "': " + ex.Message + System.Environment.NewLine;
             }
         }
 
@@ -152,10 +151,8 @@ namespace CleanupAssistantClasses.FileManagement
         {
             try
             {
-                System.IO.StreamReader sr = System.IO.File.OpenText(Bestand);
-                string tekst = sr.ReadToEnd();
-                sr.Close();
-                sr.Dispose();
+                System.Text.Encoding Codering;
+                string tekst = this.ReadText(Bestand, out Codering);
 
 
                 System.StringComparison Comparer = StringComparison.CurrentCultureIgnoreCase;
@@ -165,7 +162,7 @@ namespace CleanupAssistantClasses.FileManagement
                 }
                 int Teller = 0;
                 int index = 0;
-                while ((index = tekst.IndexOf(Job.SourceTxt, index, Comparer)) != -1)
+                while (Job.SourceTxt.Length > 0 && (index = tekst.IndexOf(Job.SourceTxt, index, Comparer)) != -1)
                 {
                     index += Job.SourceTxt.Length;
                     Teller++;
@@ -178,21 +175,35 @@ namespace CleanupAssistantClasses.FileManagement
                     }
                     else
                     {
-                        tekst = Regex.Replace(tekst, Regex.Escape(Job.SourceTxt), Job.ReplaceTxt, RegexOptions.IgnoreCase);
+                        tekst = Regex.Replace(tekst, Regex.Escape(Job.SourceTxt), Job.ReplaceTxt.Replace("$", "$$"), RegexOptions.IgnoreCase);
                     }
-                    System.IO.StreamWriter sw = System.IO.File.CreateText(Bestand);
-                    sw.Write(tekst);
-                    sw.Flush();
-                    sw.Close();
-                    sw.Dispose();
+                    System.IO.File.WriteAllText(Bestand, tekst, Codering);
 
                     result.Message += "Replaced " + Teller.ToString() + " occurence(s) of the term '" + Job.SourceTxt +
                         "' replaced into '" + Job.ReplaceTxt + "'." + System.Environment.NewLine;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // niets doen
+                result.Message += "Could not replace the term '" + Job.SourceTxt + "': " + ex.Message + System.Environment.NewLine;
+            }
+        }
+
+        /// <summary>
+        /// Reads a file as UTF-8 or, when it is not valid UTF-8, as Latin-1, which keeps every
+        /// byte, so that writing it back with Codering changes only what was replaced.
+        /// </summary>
+        private string ReadText(string Bestand, out System.Text.Encoding Codering)
+        {
+            try
+            {
+                Codering = new System.Text.UTF8Encoding(false, true);
+                return System.IO.File.ReadAllText(Bestand, Codering);
+            }
+            catch (System.Text.DecoderFallbackException)
+            {
+                Codering = System.Text.Encoding.GetEncoding(28591);
+                return System.IO.File.ReadAllText(Bestand, Codering);
             }
         }
 

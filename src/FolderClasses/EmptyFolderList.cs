@@ -18,7 +18,8 @@ namespace CleanupAssistantClasses.FolderClasses
             }
             catch (Exception)
             {
-
+                // a folder that can't be listed is not taken for empty
+                Files++;
             }
             try
             {
@@ -27,7 +28,7 @@ namespace CleanupAssistantClasses.FolderClasses
             }
             catch (Exception)
             {
-
+                Files++;
             }
             // is deze folder leeg?
             if (Files == 0)

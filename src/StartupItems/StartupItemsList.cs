@@ -29,8 +29,7 @@ namespace CleanupAssistantClasses.StartupItems
             StartupItem item = default(StartupItem);
             // Each key is read in its own try block. When a key is missing, OpenSubKey returns
             // null and GetValueNames throws, which skips only that key. A value that has no
-            // content throws in ToString and ends that key's loop early, so the values after it
-            // are not added.
+            // content is read as an empty string.
             try
             {
                 // access member
@@ -46,7 +45,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // assign loop control variable
                     key = Convert.ToString(_key);
                     // assign variable value
-                    item = new StartupItem(key, rkey.GetValue(key).ToString());
+                    item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     // access member
                     item.TopKey = Registry.LocalMachine;
                     // access member
@@ -54,6 +53,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // call method
                     Add(item);
                 }
+                rkey.Close();
             }
             catch (Exception ex)
             {
@@ -75,7 +75,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // assign loop control variable
                     key = Convert.ToString(_key);
                     // assign variable value
-                    item = new StartupItem(key, rkey.GetValue(key).ToString());
+                    item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     // access member
                     item.TopKey = Registry.CurrentUser;
                     // access member
@@ -83,6 +83,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // call method
                     Add(item);
                 }
+                rkey.Close();
             }
             catch (Exception ex)
             {
@@ -104,7 +105,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // assign loop control variable
                     key = Convert.ToString(_key);
                     // assign variable value
-                    item = new StartupItem(key, rkey.GetValue(key).ToString());
+                    item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     // access member
                     item.TopKey = Registry.LocalMachine;
                     // access member
@@ -112,6 +113,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // call method
                     Add(item);
                 }
+                rkey.Close();
             }
             catch (Exception ex)
             {
@@ -133,7 +135,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // assign loop control variable
                     key = Convert.ToString(_key);
                     // assign variable value
-                    item = new StartupItem(key, rkey.GetValue(key).ToString());
+                    item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     // access member
                     item.TopKey = Registry.CurrentUser;
                     // access member
@@ -141,6 +143,7 @@ namespace CleanupAssistantClasses.StartupItems
                     // call method
                     Add(item);
                 }
+                rkey.Close();
             }
             catch (Exception ex)
             {
@@ -164,14 +167,14 @@ namespace CleanupAssistantClasses.StartupItems
             // call method
             if (File.Exists(outerfilename))
             {
-                // Each line must be root;subkey;name;value. A line with fewer than four fields
-                // throws, and the catch ends reading for the rest of the file. A value containing
-                // ';' is cut at the first one.
+                // Each line must be root;subkey;name;value. A line with fewer than four fields is
+                // passed over. A value containing ';' is cut at the first one.
+                TextReader tr = null;
                 try
                 {
 
-                    // declare variables
-                    TextReader tr = new StreamReader(outerfilename);
+                    // assign variable value
+                    tr = new StreamReader(outerfilename);
                     // declare variables text
                     string line;
                     // assign variable value
@@ -180,6 +183,10 @@ namespace CleanupAssistantClasses.StartupItems
 
                         // declare variables
                         List<string> allparts = new List<string>(line.Split(';'));
+                        if (allparts.Count < 4)
+                        {
+                            continue;
+                        }
 
                         // declare variables
                         StartupItem item = new StartupItem(allparts[2], allparts[3]);
@@ -216,6 +223,13 @@ namespace CleanupAssistantClasses.StartupItems
                 }
                 catch (Exception ex)
                 {
+                }
+                finally
+                {
+                    if (tr != null)
+                    {
+                        tr.Close();
+                    }
                 }
             }
         }

@@ -34,9 +34,12 @@ namespace CleanupAssistantClasses.Tests
                 Directory.CreateDirectory(dir.Path + "/d");
                 dir.File("e/f.txt", "x");
                 Directory.CreateDirectory(dir.Path + "/e/g");
+                dir.File("h/secret.txt", "x");
+                TestFolder.Shell("chmod 000 " + dir.Path + "/h");
 
                 EmptyFolderList empty = new EmptyFolderList();
-                empty.FindEmptyFolders(dir.Path);
+                // A folder that can't be listed is not taken for empty.
+                TestFolder.WithoutRootAccess(() => empty.FindEmptyFolders(dir.Path));
 
                 Assert.Equal(new[] { "/a/b/c", "/d", "/e/g" }, empty.Select(f => f.Substring(dir.Path.Length)).OrderBy(f => f));
             }
@@ -103,6 +106,7 @@ namespace CleanupAssistantClasses.Tests
                 dir.File("stage/d.zip", new string('z', 300));
                 dir.File("stage/film/e.mp4", new string('e', 200));
                 dir.File("stage/other.xyz", "x");
+                dir.File("stage/docs/locked/f.doc", "f");
                 string library = typeof(MediaFinder).Assembly.Location;
                 // A private mount namespace whose root is a tmpfs, with /usr and /etc as read-only
                 // overlays, so that the ext4 image on /data is the only fixed drive MediaFinder sees.
@@ -113,9 +117,10 @@ namespace CleanupAssistantClasses.Tests
                     + "mount -t proc proc $root/proc\nmount --bind /dev $root/dev\n"
                     + "for d in bin lib lib64 sbin; do if [ -e /$d ]; then ln -s usr/$d $root/$d; fi; done\n"
                     + "truncate -s 8M " + dir.Path + "/disk.img\nmkfs.ext4 -q -F " + dir.Path + "/disk.img\n"
-                    + "mount -o loop " + dir.Path + "/disk.img $root/data\ncp -r " + dir.Path + "/stage/. $root/data/\ncp " + library + " $root/app/\n"
-                    + "HOME=/tmp chroot $root csharp -r:/app/CleanupAssistantClasses.dll -e '"
-                    + "var m = new CleanupAssistantClasses.Media.Charting.MediaFinder(); m.FindMedia();"
+                    + "mount -o loop " + dir.Path + "/disk.img $root/data\ncp -r " + dir.Path + "/stage/. $root/data/\ncp " + library + " $root/app/\nchmod 000 $root/data/docs/locked\n"
+                    // Run without the rights by which root reads any folder, so locked is denied.
+                    + "HOME=/tmp setpriv --bounding-set -dac_override,-dac_read_search chroot $root csharp -r:/app/CleanupAssistantClasses.dll -e '"
+                    + "var m = new CleanupAssistantClasses.Media.Charting.MediaFinder(); m.FindMedia(); m.FindMedia();"
                     + "Console.WriteLine(\"totals \" + m.TotalDocs + \" \" + m.TotalAudio + \" \" + m.TotalVideo + \" \" + m.TotalImages + \" \" + m.TotalArchives);"
                     + "foreach (var l in new[] { m.FolderListDocs, m.FolderListAudio, m.FolderListVideo, m.FolderListImages, m.FolderListArchives })"
                     + " Console.WriteLine(string.Join(\" \", l.OrderBy(f => f.FolderPath).Select(f => f.FolderPath + \"=\" + f.FolderSize)));'\n");

@@ -116,6 +116,14 @@ namespace CleanupAssistantClasses.Tests
 
                 Assert.Equal(new[] { "Sorted/a.mp3", "Sorted/old/x.mp3" }, Entries(dir.Path));
                 Assert.False(Directory.Exists(dir.Path + "/Unsorted"));
+
+                // Names that Sorted already holds stay in Unsorted, and the rest is moved.
+                Mp3(dir.Path + "/a.mp3", "Abba", "SOS");
+                Mp3(dir.Path + "/b.mp3", "Toto", "Rosanna");
+                Mp3(dir.Path + "/old/y.mp3", "Toto", "Hold the Line");
+                manager.RunJob();
+                Assert.Equal(new[] { "Sorted/a.mp3", "Sorted/b.mp3", "Sorted/old/x.mp3", "Unsorted/a.mp3", "Unsorted/old/y.mp3" }, Entries(dir.Path));
+                Assert.False(manager.IsBusy);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using CleanupAssistantClasses.InstalledApps;
 using CleanupAssistantClasses.StartupItems;
@@ -45,6 +46,8 @@ namespace CleanupAssistantClasses.Tests
                         "CATestSaved=app.exe -x|HKEY_CURRENT_USER|" + Run + "|False",
                         "CATestOld=b.exe|HKEY_LOCAL_MACHINE|" + Run32 + "|False",
                         "CATestOdd=c||x|False" }, Describe(items));
+                    // The backup is closed again once it has been read.
+                    File.Open(dir.Path + "/CleanupAssistant/StartupItems.csv", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                 }
                 finally
                 {

@@ -101,7 +101,7 @@ namespace CleanupAssistantClasses.Media.Charting
                     valuecaptions.Add(Folder.Name + System.Environment.NewLine + Folder.SizeStr);
 
                     items += 1;
-                    Progress = Convert.ToInt32(Math.Round((double)items / (double)Folders.Count * 100, 0));
+                    Progress = Convert.ToInt32(Math.Round((double)items / (double)(maxitems > 0 ? Math.Min(maxitems, Folders.Count) : Folders.Count) * 100, 0));
                     if (items == maxitems)
                     {
                         break;

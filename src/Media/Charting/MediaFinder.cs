@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using CleanupAssistantClasses.Common;
 
 namespace CleanupAssistantClasses.Media.Charting
 {
@@ -52,6 +53,11 @@ namespace CleanupAssistantClasses.Media.Charting
             this.TotalVideo = 0;
             this.TotalImages = 0;
             this.TotalArchives = 0;
+            this.FolderListDocs.Clear();
+            this.FolderListAudio.Clear();
+            this.FolderListVideo.Clear();
+            this.FolderListImages.Clear();
+            this.FolderListArchives.Clear();
             this.SearchFolders.Clear();
             DriveInfo[] DriveList = System.IO.DriveInfo.GetDrives();
             foreach (DriveInfo Drive in DriveList)
@@ -89,9 +95,9 @@ namespace CleanupAssistantClasses.Media.Charting
                 try
                 {
                     // A drive root is searched for its own files only, as its subfolders are searched
-                    // on their own.
+                    // on their own. A subfolder that can't be read is passed over.
                     SearchOption Depth = DriveList.Any(Drive => Drive.RootDirectory.FullName == RootFolder) ? SearchOption.TopDirectoryOnly : SearchOption.AllDirectories;
-                    string[] FoundFiles = System.IO.Directory.GetFiles(RootFolder, "*.*", Depth);
+                    string[] FoundFiles = Functions.GetFiles(RootFolder, "*.*", Depth);
                     foreach (string File in FoundFiles)
                     {
                         if (this.Cancelled)

@@ -548,8 +548,15 @@ namespace CleanupAssistantClasses.Media.MusicManager
             {
                 // assign variable value
                 fi = new FileInfo(file);
-                // call method
-                File.Move(file, SortedFolder + "\\" + fi.Name);
+                // A name that Sorted already holds fails the move, and the file stays in Unsorted.
+                try
+                {
+                    // call method
+                    File.Move(file, SortedFolder + "\\" + fi.Name);
+                }
+                catch (Exception ex)
+                {
+                }
             }
             // declare variables
             string[] folders = Directory.GetDirectories(UnsortedFolder);
@@ -561,8 +568,15 @@ namespace CleanupAssistantClasses.Media.MusicManager
             {
                 // assign variable value
                 di = new DirectoryInfo(folder);
-                // call method
-                Directory.Move(folder, SortedFolder + "\\" + di.Name);
+                // A name that Sorted already holds fails the move, and the folder stays in Unsorted.
+                try
+                {
+                    // call method
+                    Directory.Move(folder, SortedFolder + "\\" + di.Name);
+                }
+                catch (Exception ex)
+                {
+                }
             }
         }
 
@@ -740,17 +754,18 @@ namespace CleanupAssistantClasses.Media.MusicManager
         {
             // declare variables
             string[] files;
-            // Counts only the files at the top level of INDir. If the folder was just removed,
-            // GetFiles throws and UnsortedFilesRemaining keeps its previous value.
+            // Counts the files in INDir and its subfolders. If the folder was just removed,
+            // GetFiles throws and none remain.
             try
             {
                 // assign variable value
-                files = Directory.GetFiles(INDir);
+                files = Directory.GetFiles(INDir, "*.*", SearchOption.AllDirectories);
                 // access member
                 UnsortedFilesRemaining = files.Length;
             }
             catch (Exception ex)
             {
+                UnsortedFilesRemaining = 0;
             }
 
         }
