@@ -80,35 +80,31 @@ namespace CleanupAssistantClasses.DuplicateFinder
         }
 
         /// <summary>
-        /// Streams are not closed if a read throws, because there is no finally block.
+        /// The streams are closed also when a read throws.
         /// </summary>
         private Boolean FileCompare(String file1, String file2)
         {
             if (file1 == file2) return true;
             int file1byte;
             int file2byte;
-            FileStream fs1 = new FileStream(file1, FileMode.Open, FileAccess.Read);
-            FileStream fs2 = new FileStream(file2, FileMode.Open, FileAccess.Read);
-
-            if (fs1.Length != fs2.Length)
+            using (FileStream fs1 = new FileStream(file1, FileMode.Open, FileAccess.Read))
+            using (FileStream fs2 = new FileStream(file2, FileMode.Open, FileAccess.Read))
             {
-                fs1.Close();
-                fs2.Close();
-                return false;
-            }
+                if (fs1.Length != fs2.Length)
+                {
+                    return false;
+                }
 
-            long counter = 0;
-            long filesize = CompareRange;
-            do
-            {
-                file1byte = fs1.ReadByte();
-                file2byte = fs2.ReadByte();
-                counter++;
+                long counter = 0;
+                long filesize = CompareRange;
+                do
+                {
+                    file1byte = fs1.ReadByte();
+                    file2byte = fs2.ReadByte();
+                    counter++;
+                }
+                while (file1byte == file2byte & counter < filesize & file1byte != -1);
             }
-            while (file1byte == file2byte & counter < filesize & file1byte != -1);
-
-            fs1.Close();
-            fs2.Close();
 
             // At end of file both reads return -1, so identical files give 0 here.
             return ((file1byte - file2byte) == 0);

@@ -54,7 +54,8 @@ namespace CleanupAssistantClasses.InstalledApps
             }
             if (AppKey.GetValue("EstimatedSize") != null)
             {
-                this.Size = Convert.ToDouble(AppKey.GetValue("EstimatedSize"));
+                // EstimatedSize is in kilobytes.
+                this.Size = Convert.ToDouble(AppKey.GetValue("EstimatedSize")) * 1024;
             }
             
             if (this.Size > 0)
@@ -82,7 +83,7 @@ namespace CleanupAssistantClasses.InstalledApps
 
             try
             {
-                files = Directory.GetFiles(INDir, "*.*", SearchOption.AllDirectories);
+                files = Functions.GetFiles(INDir, "*.*", SearchOption.AllDirectories);
                 foreach (string file in files)
                 {
                     FileInfo FI = new FileInfo(file);
@@ -148,9 +149,19 @@ namespace CleanupAssistantClasses.InstalledApps
                     startInfo.Arguments = Params;
                     try
                     {
-                        Process Prc = Process.Start(startInfo);
-                        Prc.WaitForInputIdle();
-                        Prc.WaitForExit();
+                        using (Process Prc = Process.Start(startInfo))
+                        {
+                            // A console uninstaller, or one that has already exited, has no input
+                            // to wait for.
+                            try
+                            {
+                                Prc.WaitForInputIdle();
+                            }
+                            catch (InvalidOperationException)
+                            {
+                            }
+                            Prc.WaitForExit();
+                        }
                     }
                     catch (Exception)
                     {

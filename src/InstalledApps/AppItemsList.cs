@@ -17,7 +17,8 @@ namespace CleanupAssistantClasses.InstalledApps
                 using (RegistryKey AppItem = UKey.OpenSubKey(SubKeyName))
                 {
                     AppItem I = new AppItem(AppItem);
-                    if (!this.Contains(I))
+                    // The same application can be listed under more than one root.
+                    if (!this.Exists(Item => Item.Name == I.Name && Item.UninstallString == I.UninstallString))
                     {
                         Add(I);
                     }

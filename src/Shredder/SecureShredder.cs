@@ -81,7 +81,7 @@ namespace CleanupAssistantClasses.Shredder
         public int ShredFile(string BestandsNaam, int Aantal)
         {
 
-            int i;
+            long i;
             
             byte Inhoud;
             long BestandsLengte;
@@ -125,7 +125,8 @@ namespace CleanupAssistantClasses.Shredder
                         Fouten = true;
                     }
                 }
-                for (i = 0; i < 3; i++)
+                // A file that could not be overwritten keeps its name.
+                for (i = 0; i < 3 && !Fouten; i++)
                 {
                     BestandsNaam = this.RenameFileRandom(BestandsNaam);
                 }
@@ -135,7 +136,14 @@ namespace CleanupAssistantClasses.Shredder
                 }
                 else
                 {
-                    File.Delete(BestandsNaam);
+                    try
+                    {
+                        File.Delete(BestandsNaam);
+                    }
+                    catch (Exception)
+                    {
+                        return (int)Int_Shredcodes.FILE_ACCES_DENIED;
+                    }
                     return (int)Int_Shredcodes.FILE_SHREDDED;
                 }
             }
@@ -160,7 +168,8 @@ namespace CleanupAssistantClasses.Shredder
             }
             else
             {
-                return new FileStream(this._openHandle, FileAccess.ReadWrite);
+                // SluitBestand closes the handle, so the FileStream must not close it too.
+                return new FileStream(this._openHandle, FileAccess.ReadWrite, false);
             }
         }
 
@@ -204,7 +213,8 @@ namespace CleanupAssistantClasses.Shredder
             }
             catch (System.Exception)
             {
-                return "";
+                // the file keeps the name it had
+                return BestandIn;
             }
             return NieuwBestandsNaam;
         }

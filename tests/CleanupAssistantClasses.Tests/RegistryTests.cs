@@ -88,11 +88,12 @@ namespace CleanupAssistantClasses.Tests
                         apps.FillFromTopRegKey(uninstall, true);
                         apps.Sort();
 
-                        Assert.Equal(new[] { "Viewer|||" + dir.Path + "/viewer|||4000|3.90 KB",
-                            "Editor|Text editor|\"C:\\Program Files\\Editor\\uninst.exe\" /S||20200101|Acme|2048|2.00 KB" },
+                        // EstimatedSize is in KB.
+                        Assert.Equal(new[] { "Editor|Text editor|\"C:\\Program Files\\Editor\\uninst.exe\" /S||20200101|Acme|2097152|2.00 MB",
+                            "Viewer|||" + dir.Path + "/viewer|||4000|3.90 KB" },
                             apps.Select(a => string.Join("|", a.Name, a.Comments, a.UninstallString, a.InstallLocation, a.InstallDate, a.Publisher, a.Size, a.SizeString)));
                         apps.FillFromTopRegKey(uninstall, false);
-                        Assert.Equal(4, apps.Count);
+                        Assert.Equal(2, apps.Count);
                     }
                 }
                 finally

@@ -17,6 +17,13 @@ namespace CleanupAssistantClasses.Tests
                 Assert.Equal(1, shredder.ShredFile(file, 1));
                 Assert.Empty(Directory.GetFileSystemEntries(dir.Path));
                 Assert.Equal(2, shredder.ShredFile(file, 1));
+
+                // In a folder that can't be written to, the file is overwritten but kept under
+                // its name, and the shredder says it was denied.
+                file = dir.File("secret.txt", "secret");
+                TestFolder.Shell("chmod 555 " + dir.Path);
+                TestFolder.WithoutRootAccess(() => Assert.Equal(3, shredder.ShredFile(file, 1)));
+                Assert.NotEqual("secret", File.ReadAllText(file));
             }
         }
     }
