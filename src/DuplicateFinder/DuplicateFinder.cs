@@ -80,7 +80,7 @@ namespace CleanupAssistantClasses.DuplicateFinder
         }
 
         /// <summary>
-        /// The streams are closed also when a read throws.
+        /// The streams are closed even when a read throws.
         /// </summary>
         private Boolean FileCompare(String file1, String file2)
         {
