@@ -14,7 +14,6 @@ namespace CleanupAssistantClasses.Cleaner
     /// </summary>
     public class CleanerObject
     {
-        // declare members
         public bool IsBusy = false;
         public int Progress = 0;
 
@@ -67,42 +66,30 @@ namespace CleanupAssistantClasses.Cleaner
         public bool Cancelled = false;
         public double RecycleSize = 0;
 
-        // method members
         public CleanerObject()
         {
 
-            // call method
             AddGroups();
 
-            // call method
             AddItems();
 
         }
-        // method members
         private void AddGroups()
         {
-            // declare variables
             CleanerGroup group;
 
             // go through definitions
-            // iterate elements
             foreach (CleanerDefinitions.GroupDefinition definition in Definitions.Groups)
             {
-                // assign variable value
                 group = new CleanerGroup();
-                // access member
                 group.GroupID = definition.GroupID;
-                // access member
                 group.Name = definition.GroupName;
                 // add group
-                // call method
                 Groups.Add(group);
             }
         }
-        // method members
         private void AddItems()
         {
-            // declare variables
             String groupID;
             CleanerGroup group;
             CleanerItem item;
@@ -112,15 +99,11 @@ namespace CleanupAssistantClasses.Cleaner
             RegKeyValue regKeyValue;
 
             // go through all item definitions
-            // iterate elements
             foreach (CleanerDefinitions.ItemDefinition currentItemDefinition in Definitions.Items)
             {
-                // assign loop control variable
                 itemDefinition = currentItemDefinition;
-                // access member
                 groupID = itemDefinition.Group;
                 // find group to add item to
-                // call method
                 group = FindGroup(groupID);
                 // An item whose Group matches no defined group is dropped without notice.
                 if (group != null)
@@ -128,51 +111,35 @@ namespace CleanupAssistantClasses.Cleaner
                     // create item
                     item = new CleanerItem();
                     // assign values item
-                    // access member
                     item.ItemID = itemDefinition.ID;
-                    // access member
                     item.Name = itemDefinition.Name;
-                    // access member
                     item.Checked = Convert.ToBoolean(itemDefinition.Checked);
-                    // access member
                     item.ScanExtensions = itemDefinition.Extensions;
-                    // access member
                     item.ScanFolders = itemDefinition.Folders;
-                    // access member
                     item.ScanSubFolders = Convert.ToBoolean(itemDefinition.Scansubfolders);
 
 
                     // go through ALL regkey definitions of this item and add regkey values to item
-                    // iterate elements
                     foreach (CleanerDefinitions.RegKeyDefinition currentRegKeyDefinition in itemDefinition.RegKeys)
                     {
-                        // assign loop control variable
                         regKeyDefinition = currentRegKeyDefinition;
                         // assign values to regkey
-                        // assign variable value
                         regKeyValue = new RegKeyValue();
-                        // access member
                         regKeyValue.RegKey = regKeyDefinition.ID;
-                        // access member
                         regKeyValue.SubKey = regKeyDefinition.SubKey;
-                        // access member
                         regKeyValue.Value = regKeyDefinition.Content;
                         // add regkeyvalue to item
-                        // access member
                         item.ScanRegKeyValues.Add(regKeyValue);
                     }
 
                     // add item to group
-                    // access member
                     group.Items.Add(item);
                 }
             }
         }
 
-        // method members
         public void Scan()
         {
-            // call method
             Scan(true);
         }
 
@@ -199,13 +166,11 @@ namespace CleanupAssistantClasses.Cleaner
 
             // go through all groups
 
-            // iterate elements
             foreach (CleanerGroup group in Groups)
             {
                 if (!Cancelled)
                 {
                     // go through all items
-                    // iterate elements
                     foreach (CleanerItem item in group.Items)
                     {
                         // Single & evaluates both sides, so GetTotalSize runs even for unchecked
@@ -215,7 +180,6 @@ namespace CleanupAssistantClasses.Cleaner
                             if (!Cancelled)
                             {
                                 // go through all files
-                                // iterate elements
                                 foreach (CleanerFile file in item.FoundFiles)
                                 {
                                     if (DelMode == "delete")
@@ -255,7 +219,6 @@ namespace CleanupAssistantClasses.Cleaner
                             if (!Cancelled)
                             {
                                 // go through ALL regkey items
-                                // iterate elements
                                 foreach (RegKeyValue regValue in item.RegKeyValues)
                                 {
                                     try
@@ -275,9 +238,7 @@ namespace CleanupAssistantClasses.Cleaner
 
                             // update percentage
                             Perc = (Count / Total) * 100;
-                            // call method
                             Perc = Math.Round(Perc, 0);
-                            // access member
                             Progress = Convert.ToInt32(Perc);
                         }
                     }
@@ -290,7 +251,6 @@ namespace CleanupAssistantClasses.Cleaner
 
         }
 
-        // method members
         public void Scan(bool ScanRecycler)
         {
             if (ScanRecycler)
@@ -299,12 +259,9 @@ namespace CleanupAssistantClasses.Cleaner
             }
             // reset cancelled
             Cancelled = false;
-            // access member
             IsBusy = true;
-            // access member
             Progress = 0;
 
-            // declare variables temp
             double Total = Convert.ToDouble(CountItems());
             // Example: after 3 of 7 items, Progress = round(3 / 7 * 100) = 43. With no items the
             // loop never runs, so no division happens.
@@ -313,13 +270,11 @@ namespace CleanupAssistantClasses.Cleaner
 
             // go through all groups
 
-            // iterate elements
             foreach (CleanerGroup group in Groups)
             {
                 if (!Cancelled)
                 {
                     // go through all items
-                    // iterate elements
                     foreach (CleanerItem item in group.Items)
                     {
                         if (!Cancelled)
@@ -329,23 +284,19 @@ namespace CleanupAssistantClasses.Cleaner
 
                             // -> files
 
-                            // call method
                             item.FindFolders();
                             // Files are searched only when FindFolders set Detected. Registry
                             // values are searched only when FindRegKeys set RegDetected.
                             if (item.Detected)
                             {
-                                // call method
                                 item.FindFiles();
 
                             }
                             // -> registration
 
-                            // call method
                             item.FindRegKeys();
                             if (item.RegDetected)
                             {
-                                // call method
                                 item.FindRegKeysValues();
                             }
 
@@ -353,16 +304,13 @@ namespace CleanupAssistantClasses.Cleaner
 
                             // update percentage
                             Perc = (Count / Total) * 100;
-                            // call method
                             Perc = Math.Round(Perc, 0);
-                            // access member
                             Progress = Convert.ToInt32(Perc);
                         }
                     }
                 }
             }
 
-            // access member
             IsBusy = false;
             // Reset here so that a cancel does not carry over into the next run.
             Cancelled = false;
@@ -383,7 +331,6 @@ namespace CleanupAssistantClasses.Cleaner
             }
             catch (Exception ex)
             {
-                // call method
                 MessageBox.Show(ex.ToString());
             }
             return Convert.ToDouble(SHQueryRBInfo.i64Size);
@@ -405,19 +352,15 @@ namespace CleanupAssistantClasses.Cleaner
             SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.SHERB_NOCONFIRMATION | RecycleFlags.SHERB_NOSOUND);
             return RecycleSize;
         }
-        // method members
         public int CountItems()
         {
-            // declare variables temp
             int Count = 0;
 
             // go through all groups
 
-            // iterate elements
             foreach (CleanerGroup group in Groups)
             {
                 // go through all items
-                // iterate elements
                 foreach (CleanerItem item in group.Items)
                 {
                     // Counts every item, whether Checked or not.
@@ -427,10 +370,8 @@ namespace CleanupAssistantClasses.Cleaner
             return Count;
         }
 
-        // method members
         public CleanerGroup FindGroup(String SearchGroupID)
         {
-            // iterate elements
             foreach (CleanerGroup group in Groups)
             {
                 // Exact, case-sensitive match. When IDs repeat, the first group found wins, and
@@ -443,13 +384,10 @@ namespace CleanupAssistantClasses.Cleaner
             return null;
         }
 
-        // method members
         public CleanerItem FindItem(String SearchItemID)
         {
-            // iterate elements
             foreach (CleanerGroup group in Groups)
             {
-                // iterate elements
                 foreach (CleanerItem item in group.Items)
                 {
                     // Exact, case-sensitive match across all groups. Returns the first hit, or

@@ -64,7 +64,6 @@ namespace CleanupAssistantClasses.DriveWiper
             double Count = 0;
             double Cnt = Convert.ToDouble(Bestanden.Count);
 
-            // iterate elements
             foreach (string filename in Bestanden)
             {
 
@@ -129,36 +128,28 @@ namespace CleanupAssistantClasses.DriveWiper
 
                 // update percentage
                 Perc = (Count / Cnt) * 100;
-                // call method
                 Perc = Math.Round(Perc, 0);
-                // access member
                 Progress = Convert.ToInt32(Perc);
             }
 
         }
 
-        // method members
         private void AddFolderRecursive(string Folder, ref List<String> FolderItems)
         {
-            // declare variables
             string[] Files = Directory.GetFiles(Folder);
 
-            // iterate elements
             foreach (string filename in Files)
             {
                 FolderItems.Add(filename);
             }
 
-            // declare variables
             string[] Folders = Directory.GetDirectories(Folder);
 
-            // iterate elements
             foreach (string foldername in Folders)
             {
                 // A folder that can't be listed, such as a protected system folder, is left out.
                 try
                 {
-                    // call method
                     AddFolderRecursive(foldername, ref FolderItems);
                 }
                 catch (UnauthorizedAccessException)
@@ -259,42 +250,33 @@ namespace CleanupAssistantClasses.DriveWiper
             disk.Dispose();
         }
 
-        // method members
         private void RemoveAllJunk(String INDir)
         {
 
-            // declare variables
             String[] files;
             // Searches only the top level of INDir, where the source file and every copy were
             // written. A delete that fails ends the loop through the catch, and the remaining
             // files stay on disk.
             try
             {
-                // assign variable value
                 files = Directory.GetFiles(INDir, "CA_JUNK*.*");
-                // declare variables
                 double Total = Convert.ToDouble(files.Length);
-                // declare variables
                 double Count = 0;
 
-                // declare variables
                 double Perc = 0;
 
-                // iterate elements
                 foreach (string filename in files)
                 {
                     if (Cancelled)
                     {
                         break;
                     }
-                    // call method
                     File.Delete(filename);
 
                     Count += 1;
 
                     // update percentage
                     Perc = (Count / Total) * 100;
-                    // access member
                     Progress = Convert.ToInt32(Math.Round(Perc, 0));
                     this.Message = "Finalizing ... " + Math.Round(Perc, 2).ToString() + "%";
                 }

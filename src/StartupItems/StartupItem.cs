@@ -10,29 +10,22 @@ namespace CleanupAssistantClasses.StartupItems
     public class StartupItem
     {
 
-        // method members
         public StartupItem() { }
 
-        // method members
         public StartupItem(string InName, string InValue)
         {
             this.Name = InName;
             this.Value = InValue;
         }
 
-        // declare members
         public RegistryKey TopKey = null;
 
-        // declare members
         public string Name = "";
 
-        // declare members
         public string Value = "";
 
-        // declare members
         public string SubKey = "";
 
-        // declare members
         public bool ExistsInRegistry = true;
 
     }
