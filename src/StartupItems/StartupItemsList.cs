@@ -31,10 +31,8 @@ namespace CleanupAssistantClasses.StartupItems
                 rkey = Registry.LocalMachine;
                 rkey = rkey.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
 
-                string key;
-                foreach (object _key in rkey.GetValueNames())
+                foreach (string key in rkey.GetValueNames())
                 {
-                    key = Convert.ToString(_key);
                     item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     item.TopKey = Registry.LocalMachine;
                     item.SubKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
@@ -52,10 +50,8 @@ namespace CleanupAssistantClasses.StartupItems
                 rkey = Registry.CurrentUser;
                 rkey = rkey.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
 
-                string key;
-                foreach (object _key in rkey.GetValueNames())
+                foreach (string key in rkey.GetValueNames())
                 {
-                    key = Convert.ToString(_key);
                     item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     item.TopKey = Registry.CurrentUser;
                     item.SubKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
@@ -73,10 +69,8 @@ namespace CleanupAssistantClasses.StartupItems
                 rkey = Registry.LocalMachine;
                 rkey = rkey.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run");
 
-                string key;
-                foreach (object _key in rkey.GetValueNames())
+                foreach (string key in rkey.GetValueNames())
                 {
-                    key = Convert.ToString(_key);
                     item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     item.TopKey = Registry.LocalMachine;
                     item.SubKey = "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run";
@@ -94,10 +88,8 @@ namespace CleanupAssistantClasses.StartupItems
                 rkey = Registry.CurrentUser;
                 rkey = rkey.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run");
 
-                string key;
-                foreach (object _key in rkey.GetValueNames())
+                foreach (string key in rkey.GetValueNames())
                 {
-                    key = Convert.ToString(_key);
                     item = new StartupItem(key, Convert.ToString(rkey.GetValue(key)));
                     item.TopKey = Registry.CurrentUser;
                     item.SubKey = "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Run";
@@ -119,9 +111,9 @@ namespace CleanupAssistantClasses.StartupItems
                 Clear();
             }
 
-            string outerfilename = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CleanupAssistant\\StartupItems.csv";
+            string BackupFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CleanupAssistant\\StartupItems.csv";
 
-            if (File.Exists(outerfilename))
+            if (File.Exists(BackupFile))
             {
                 // Each line must be root;subkey;name;value. A line with fewer than four fields is
                 // passed over. A value containing ';' is cut at the first one.
@@ -129,7 +121,7 @@ namespace CleanupAssistantClasses.StartupItems
                 try
                 {
 
-                    tr = new StreamReader(outerfilename);
+                    tr = new StreamReader(BackupFile);
                     string line;
                     while ((line = tr.ReadLine()) != null)
                     {
@@ -142,10 +134,8 @@ namespace CleanupAssistantClasses.StartupItems
 
                         StartupItem item = new StartupItem(allparts[2], allparts[3]);
 
-                        string innerrootname;
-                        innerrootname = allparts[0];
                         // Any root name other than these two leaves TopKey null.
-                        switch (innerrootname)
+                        switch (allparts[0])
                         {
                             case "HKEY_LOCAL_MACHINE":
 
