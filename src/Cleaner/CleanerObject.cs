@@ -94,14 +94,11 @@ namespace CleanupAssistantClasses.Cleaner
             CleanerGroup group;
             CleanerItem item;
 
-            CleanerDefinitions.ItemDefinition itemDefinition;
-            CleanerDefinitions.RegKeyDefinition regKeyDefinition;
             RegKeyValue regKeyValue;
 
             // go through all item definitions
-            foreach (CleanerDefinitions.ItemDefinition currentItemDefinition in Definitions.Items)
+            foreach (CleanerDefinitions.ItemDefinition itemDefinition in Definitions.Items)
             {
-                itemDefinition = currentItemDefinition;
                 groupID = itemDefinition.Group;
                 // find group to add item to
                 group = FindGroup(groupID);
@@ -120,9 +117,8 @@ namespace CleanupAssistantClasses.Cleaner
 
 
                     // go through ALL regkey definitions of this item and add regkey values to item
-                    foreach (CleanerDefinitions.RegKeyDefinition currentRegKeyDefinition in itemDefinition.RegKeys)
+                    foreach (CleanerDefinitions.RegKeyDefinition regKeyDefinition in itemDefinition.RegKeys)
                     {
-                        regKeyDefinition = currentRegKeyDefinition;
                         // assign values to regkey
                         regKeyValue = new RegKeyValue();
                         regKeyValue.RegKey = regKeyDefinition.ID;
