@@ -56,7 +56,7 @@ namespace CleanupAssistantClasses.Shredder
         }
 
         private const int INVALID_HANDLE_VALUE = -1;
-        private IntPtr _openHandle = (IntPtr)0;
+        private IntPtr _openHandle = IntPtr.Zero;
 
         [DllImport("Kernel32.dll", EntryPoint = "CreateFile")]
         private static extern IntPtr CreateFile(
@@ -203,7 +203,7 @@ namespace CleanupAssistantClasses.Shredder
                 }
                 else
                 {
-                    NieuwBestandsNaam = NieuwBestandsNaam + letters[rand.Next(26)];
+                    NieuwBestandsNaam = NieuwBestandsNaam + letters[rand.Next(letters.Length)];
                 }
             }
             NieuwBestandsNaam = F.DirectoryName + "\\" + NieuwBestandsNaam;
