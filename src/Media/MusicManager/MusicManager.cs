@@ -294,7 +294,7 @@ namespace CleanupAssistantClasses.Media.MusicManager
             outerfilename = outerfilename.Replace(" .mp3", ".mp3");
             outerfilename = outerfilename.Replace("- .mp3", ".mp3");
 
-            char[] InvalidChars = Path.GetInvalidFileNameChars(); ;
+            char[] InvalidChars = Path.GetInvalidFileNameChars();
             // Now we have an array of invalid chars
 
             foreach (char InvalidChar in InvalidChars)
